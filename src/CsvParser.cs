@@ -1,0 +1,202 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class CsvParser
+{
+	private List<string> mRecords = new List<string>();
+	private string  mBuffer;
+	/// <summary>
+	/// Reads and discards the first four lines without parsing them, and returns false if the
+	/// buffer runs out first.
+	/// </summary>
+	public bool init(string pBuffer,char sep = '\t')
+	{
+		mBuffer = pBuffer;
+		mLineSep = sep;
+		if(! _getLine())
+		{
+			return false;
+		}
+		if(! _getLine())
+		{
+			return false;
+		}
+		if(! _getLine())
+		{
+			return false;
+		}
+		if(! _getLine())
+		{
+			return false;
+		}
+		return true;
+	}
+	
+	public void Load(string pBuffer, char sep = '\t')
+	{
+		mBuffer = pBuffer;
+		mLineSep = sep;
+	}
+	
+	public bool parseLine()
+	{
+		if(! _getLine())
+		{
+			return false;
+		}
+		
+		_parseLine();
+		return true;
+	}
+	
+	public string getLine()
+	{
+		_getLine();
+		return mLine;
+	}
+	
+	/// <summary>
+	/// Each parsed line clears and refills this same list, so copy it to keep a row.
+	/// </summary>
+	public List<string> getRecords()
+	{
+		return mRecords;
+	}
+	
+	bool _getLine()
+	{
+		mLine = "";
+		// A quoted section is copied along with its quotes, so a line break inside quotes stays
+		// part of the line.
+		while(mCurOffset < mBuffer.Length)
+		{
+			if(mBuffer[mCurOffset] == '\"')  
+			{
+		        mLine += mBuffer[mCurOffset].ToString();
+				mCurOffset++;
+				while(mCurOffset < mBuffer.Length)  
+				{
+			       	if(mBuffer[mCurOffset] == '\"')  
+			        {
+			            // A doubled quote is copied as both characters, and the quoted section
+			            // continues.
+			            if(mCurOffset + 1 >= mBuffer.Length || mBuffer[mCurOffset + 1] != '\"')
+			            {
+			                break;
+			            }
+						else
+						{
+			                mLine += mBuffer[mCurOffset].ToString();
+							mCurOffset++;
+						}
+					}
+                    
+					mLine += mBuffer[mCurOffset].ToString();
+					mCurOffset++;
+				}	
+			}
+			
+			if(!_isEndOfLine(mBuffer[mCurOffset]))
+			{
+		        mLine += mBuffer[mCurOffset].ToString();
+				mCurOffset++;
+			}
+			else
+			{
+				mCurOffset++;
+				return true;
+			}
+		}
+		
+		// A last line with no terminator is still returned. An empty remainder means there are no
+		// more lines.
+		return mLine==""?false:true;
+	}
+
+    /// <summary>
+    /// Only "\n" or "\r\n" end a line. For "\r\n" the offset is moved onto the '\n'. A lone '\r'
+    /// stays in the line.
+    /// </summary>
+    private bool _isEndOfLine(char c)
+    {
+        if (c == '\n')
+        {
+            return true;
+        }
+        else if (c == '\r' && mCurOffset < mBuffer.Length - 1 && mBuffer[mCurOffset + 1] == '\n')
+        {
+            mCurOffset++;
+            return true;
+        }
+
+        return false;
+    }
+
+    private int mCurOffset;
+    private char mLineSep;
+    private string mLine;
+    void _parseLine()
+	{
+        if (mLine.Length == 0)
+        {
+            return;
+        }
+
+        int num = 0;
+        bool flag = false;
+        char c;
+        int num2 = mLine.Length;
+        System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+        mRecords.Clear();
+        while (num < num2 && mLine[num] != 0)
+        {
+            c = mLine[num];
+            // A quote opens a quoted field only as the field's first character, and quotes
+            // elsewhere are kept as text. Example: a<TAB>"b""c"<TAB>d gives a, b"c, d.
+            if (!flag && stringBuilder.Length == 0 && c == '"')
+            {
+                flag = true;
+            }
+            else
+            {
+                if (flag && c == '"')
+                {
+                    // 双引号转义
+                    if (num + 1 < num2 && mLine[num + 1] == '"')
+                    {
+                        stringBuilder.Append(c);
+                        num++;
+                    }
+                    else
+                    {
+                        flag = false;
+                    }
+                }
+                else
+                {
+                    if (!flag && c == mLineSep)
+                    {
+                        mRecords.Add(stringBuilder.ToString());
+                        stringBuilder = new System.Text.StringBuilder();
+                    }
+                    else
+                    {
+                        // 读完1行就直接返回
+                        if (!flag && (c == '\r' || c == '\n'))
+                        {
+                            mRecords.Add(stringBuilder.ToString());
+                            return;
+                        }
+
+                        stringBuilder.Append(c);
+                    }
+                }
+            }
+
+            ++num;
+        }
+        // The last field is always added, so n separators give n+1 fields, and the last may be
+        // empty.
+        mRecords.Add(stringBuilder.ToString());
+    }
+}

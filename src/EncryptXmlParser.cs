@@ -1,0 +1,53 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Security.Cryptography;
+public class EncryptXmlParser
+{
+    public void saverEncrypt(string pth,string t)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(pth));
+        // Stored as UTF-8 Base64 text, so the file can be read back as a string and passed to
+        // Decrypt.
+        string data = Encrypt(t);
+        using (FileStream fileStream = File.Create(pth))
+        {
+            byte[] buffur = Encoding.UTF8.GetBytes(data);
+            fileStream.Write(buffur, 0, buffur.Length);
+        }       
+    }
+    public string Encrypt(string toE)
+    {
+        // The key must be exactly 32 bytes for a 256-bit key, and it must match the one in
+        // Decrypt.
+        byte[] keyArray = Encoding.UTF8.GetBytes("REPLACE_WITH_32_BYTE_SECRET_KEY!");//256/8=32 bit  
+
+        RijndaelManaged rDel = new RijndaelManaged();
+        rDel.Key = keyArray;
+        rDel.Mode = CipherMode.CBC;
+        rDel.Padding = PaddingMode.PKCS7;
+        ICryptoTransform cTransform = rDel.CreateEncryptor();
+        byte[] toEncryptArray = Encoding.UTF8.GetBytes(toE);
+        // PKCS7 pads to the next 16-byte block. For example, 20 bytes of text gives 32 bytes of
+        // ciphertext and 44 Base64 chars. 16 bytes also gives 32, because a full pad block is
+        // added.
+        byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+        return Convert.ToBase64String(resultArray, 0, resultArray.Length);
+    }
+
+    public string Decrypt(string toD)
+    {
+        // Key, mode and padding must stay identical to Encrypt.
+        byte[] keyArray = Encoding.UTF8.GetBytes("REPLACE_WITH_32_BYTE_SECRET_KEY!");//256/8=32 bit  
+
+        RijndaelManaged rDel = new RijndaelManaged();
+        rDel.Key = keyArray;
+        rDel.Mode = CipherMode.CBC;
+        rDel.Padding = PaddingMode.PKCS7;
+        ICryptoTransform cTransform = rDel.CreateDecryptor();
+        byte[] toEncryptArray = Convert.FromBase64String(toD);
+        byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+        return Encoding.UTF8.GetString(resultArray);
+    }
+
+}

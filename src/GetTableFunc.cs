@@ -1,0 +1,40 @@
+public class GetTableFunc : ScriptAction
+{
+    [ReadOnly]
+    public string tableName;
+    public ScriptVariable key1;
+    public ScriptVariable key2;
+    public TableVariable table;
+    protected override void RunImp()
+    {
+        CsvTableVariable tableVariable;
+        if (CsvTableVariable.AllTables.TryGetValue(tableName, out tableVariable))
+        {
+            // key1 must be set; key2 is optional and defaults to an empty string.
+            string k1 = key1.getValue().ToString();
+            string k2 = "";
+            if (key2 != null)
+            {
+                k2 =key2.getValue().ToString();
+            }
+            // The row goes into the table variable itself, not into the table field.
+            tableVariable.setValue(tableVariable.getById(k1, k2));
+        }
+    }
+}
+public class GetTableDataMapFunc : ScriptAction
+{
+    [ReadOnly]
+    public string tableName;
+    public DictionaryVariable dictionary;
+    protected override void RunImp()
+    {
+        CsvTableVariable tableVariable;
+        if (CsvTableVariable.AllTables.TryGetValue(tableName, out tableVariable))
+        {
+            // The whole data map is written to the table variable, and the dictionary field is not
+            // used.
+            tableVariable.setValue(tableVariable.DataMap);
+        }
+    }
+}
