@@ -85,7 +85,7 @@ public class BaseCsvConfig<T> : IBaseCsvConfig where T : Table, new()
 
     public bool IsToReload()
     {
-		return Singleton<AssetLoader>.instance.IsResChanged(this.fileName,ResUtils.CommonGroupName);
+		return Singleton<AssetLoader>.instance.IsResChanged(this.fileName + ".txt",ResUtils.CommonGroupName);
     }
 
     /// <summary>

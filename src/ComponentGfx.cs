@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-public class ComponentGfx : MonoBehaviour {
+public class ComponentGfx : MonoBehaviour, IComponentGfx {
 	
 	protected ObjectComponent _objComponent;
 	public int LogicObjectId{

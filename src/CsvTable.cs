@@ -27,7 +27,7 @@ public class TableMemberAttribute : System.Attribute
 	public int index = 0;
 	public bool isKey = false;
 	public bool isIndex = false;
-	public TableMemberAttribute(int index,bool isKey,bool isIndex)
+	public TableMemberAttribute(int index,bool isKey,bool isIndex = false)
 	{
 		this.index = index;
 		this.isKey = isKey;

@@ -60,7 +60,14 @@ public class LogicObjectManager : Singleton<LogicObjectManager>
 
 	private void Init()
 	{
-
+		// The default gfx: each logic object gets a GameObject with a LogicObjectGfx bound to it.
+		LogicObject.CreateLogicObjectGfxMethod = (logicObject, layer) =>
+		{
+			var gfx = new GameObject("LogicObject_" + logicObject.logicObjectId).AddComponent<LogicObjectGfx>();
+			gfx.SetLogicObject(logicObject);
+			logicObject.gameObject = gfx.gameObject;
+			gfx.OnAwake();
+		};
 	}
 
 	private static Dictionary<int, Type> componentFactory = new Dictionary<int, Type>();	

@@ -86,6 +86,7 @@ public class MainLogic
         {
             OnAppStopped();
         }
+		EventManager.DispatchEvent(new E_AppStoped());
 		// Hooks run before the core system stops, so they can still use it.
 		hcore.System.Instance.Stop();
     }

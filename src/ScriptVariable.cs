@@ -36,7 +36,7 @@ public class ScriptVariable : MonoBehaviour
         return null;
     }
 
-    public void LogError(string err)
+    public void LogError(string err = "")
     {
         // The key is built from the variable name and type, then each object name up to the root.
         // For example, hp/IntVar/Slot/Panel.

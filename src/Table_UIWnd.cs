@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using hutil.Config;
 using hcore;
 
 public class Table_UIWnd : Table
