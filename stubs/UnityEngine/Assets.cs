@@ -25,6 +25,10 @@ namespace UnityEngine
     {
         byte[] data = new byte[0];
 
+        Texture2D() : this(2, 2)
+        {
+        }
+
         public Texture2D(int width, int height, TextureFormat format = TextureFormat.RGBA32, bool mipChain = false, bool linear = false)
         {
             this.width = width;
@@ -45,6 +49,10 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
+        TextAsset() : this("")
+        {
+        }
+
         public TextAsset(string text)
         {
             this.text = text;
@@ -114,7 +122,7 @@ namespace UnityEngine
                 go.SetActive(false);
                 return go as T;
             }
-            Object asset = typeof(T) == typeof(TextAsset) ? new TextAsset("") : (Object)Activator.CreateInstance(typeof(T), true);
+            var asset = (Object)Activator.CreateInstance(typeof(T), true);
             asset.name = name;
             return (T)asset;
         }
