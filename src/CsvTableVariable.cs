@@ -48,7 +48,7 @@ public class CsvTableVariable : ScriptVariable
 
     protected void Awake()
     {
-        _config = new CsvTable(this, "Data/" + tableName + ".txt");
+        _config = new CsvTable(this, "Data/" + tableName);
         // A second instance with the same tableName makes Add throw ArgumentException.
         AllTables.Add(tableName, this);
     }

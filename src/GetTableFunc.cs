@@ -17,8 +17,7 @@ public class GetTableFunc : ScriptAction
             {
                 k2 =key2.getValue().ToString();
             }
-            // The row goes into the table variable itself, not into the table field.
-            tableVariable.setValue(tableVariable.getById(k1, k2));
+            table.setValue(tableVariable.getById(k1, k2));
         }
     }
 }
@@ -32,9 +31,11 @@ public class GetTableDataMapFunc : ScriptAction
         CsvTableVariable tableVariable;
         if (CsvTableVariable.AllTables.TryGetValue(tableName, out tableVariable))
         {
-            // The whole data map is written to the table variable, and the dictionary field is not
-            // used.
-            tableVariable.setValue(tableVariable.DataMap);
+            // The whole data map is written to the dictionary field, as the untyped map it holds.
+            var map = new System.Collections.Generic.Dictionary<object, object>();
+            foreach (var pair in tableVariable.DataMap)
+                map.Add(pair.Key, pair.Value);
+            dictionary.setValue(map);
         }
     }
 }

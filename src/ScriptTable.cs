@@ -13,7 +13,8 @@ public class ScriptTable : Table
 
     public void Load(List<string> columns)
     {
-        this.columns = columns;
+        // A copy: the parser refills the same list for every line.
+        this.columns = new List<string>(columns);
     }
 
     public object Get(int index, Type type)

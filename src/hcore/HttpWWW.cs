@@ -20,7 +20,7 @@ namespace hcore
             www.url = url;
             www._task = url.StartsWith("file://")
                 ? Task.Run(() => File.ReadAllBytes(new global::System.Uri(url).LocalPath))
-                : client.GetByteArrayAsync(url);
+                : Task.Run(() => client.GetByteArrayAsync(url));
             return www;
         }
 
