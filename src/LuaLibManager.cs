@@ -974,6 +974,35 @@ public class ListIterator : ScriptAction
 	public ScriptVariable variable;
 
 	public ScriptAction[] func;
+
+	protected override void RunImp()
+	{
+		if (null == listVariable)
+		{
+			return;
+		}
+
+		// Values that are not lists are skipped without doing anything.
+		var myListValue = listVariable.getValue() as IList;
+		if (null == myListValue)
+		{
+			return;
+		}
+
+		if (null == variable)
+		{
+			return;
+		}
+
+		foreach (var item in myListValue)
+		{
+			variable.setValue(item);
+			foreach (var f in func)
+			{
+				f.Run();
+			}
+		}
+	}
 }
 
 public class DictionaryIterator : ScriptAction

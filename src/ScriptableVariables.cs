@@ -186,6 +186,18 @@ public class CollectionCountVariable : ScriptVariable
 {
 	public ScriptVariable data;
 
+	public override object getValue ()
+	{
+		// A missing source or a value that is no collection counts 0.
+		if(data == null)
+		{
+			LogError("null data!");
+			return 0;
+		}
+		System.Collections.ICollection collection = data.getValue() as System.Collections.ICollection;
+		return collection == null ? 0 : collection.Count;
+	}
+
 	public override System.Type getType ()
 	{
 		return typeof(int);

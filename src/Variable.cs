@@ -56,6 +56,17 @@ public class IsStringValidVariable : ScriptVariable
 public class IsCollectionEmptyVariable : ScriptVariable
 {
 	public ScriptVariable data;
+	public override object getValue ()
+	{
+		// Like IsStringNullOrEmptyVariable, a missing source or a value that is no collection
+		// counts as empty.
+		if(data==null){
+			LogError("null data!");
+			return true;
+		}
+		System.Collections.ICollection collection = data.getValue() as System.Collections.ICollection;
+		return collection == null || collection.Count == 0;
+	}
 	public override System.Type getType ()
 	{
 		return typeof(bool);
