@@ -455,8 +455,8 @@ public class DownloadManager : Singleton<DownloadManager>
     }
     void StopDownload(string url)
     {
-        // Escapes again, so keys that are already escaped may be changed by a second pass.
-        string path = System.Uri.EscapeUriString(url);
+        // Takes the escaped key that downloads are filed under.
+        string path = url;
         if (_DownloadingList.ContainsKey(path))
         {
             _DownloadingList[path].StopDownload();
@@ -467,8 +467,8 @@ public class DownloadManager : Singleton<DownloadManager>
 
     public void DelImageCache(string url)
     {
-        // Uses the raw url while downloads are keyed by the escaped form, and assumes the ".img"
-        // extension.
+        // Downloads are keyed by the escaped url; images use the ".img" extension.
+        url = System.Uri.EscapeUriString(url);
         string cachedFile = GenerateCacheFileName(url,true, ".img");
         if (File.Exists(cachedFile))
         {
@@ -490,11 +490,12 @@ public class DownloadManager : Singleton<DownloadManager>
         {
             return;
         }
+        // Downloads and textures are stored under the escaped url.
+        url = System.Uri.EscapeUriString(url);
         StopDownload(url);
 
         if (_TextureCache.ContainsKey(url))
         {
-            // Looks up the raw url, while textures are stored under escaped keys.
             UnityEngine.GameObject.Destroy(_TextureCache[url]);
             _TextureCache.Remove(url);
         }

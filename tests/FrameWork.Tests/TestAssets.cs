@@ -78,6 +78,9 @@ public sealed class LoopbackServer : IDisposable
 	public readonly string Root;
 	public readonly string Url;
 	public int Requests;
+	public int Delay;
+	int running;
+	public int MaxRunning;
 
 	public LoopbackServer(string root)
 	{
@@ -100,7 +103,20 @@ public sealed class LoopbackServer : IDisposable
 			try { context = listener.GetContext(); }
 			catch (Exception) { return; }
 			Interlocked.Increment(ref Requests);
-			string path = Path.Combine(Root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/')));
+			new Thread(() => Answer(context)) { IsBackground = true }.Start();
+		}
+	}
+
+	void Answer(HttpListenerContext context)
+	{
+		int now = Interlocked.Increment(ref running);
+		lock (listener)
+			MaxRunning = Math.Max(MaxRunning, now);
+		Thread.Sleep(Delay);
+		Interlocked.Decrement(ref running);
+		string path = Path.Combine(Root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/')));
+		try
+		{
 			if (File.Exists(path))
 			{
 				byte[] bytes = File.ReadAllBytes(path);
@@ -112,6 +128,9 @@ public sealed class LoopbackServer : IDisposable
 				context.Response.StatusCode = 404;
 			}
 			context.Response.Close();
+		}
+		catch (Exception)
+		{
 		}
 	}
 
