@@ -10,6 +10,14 @@ public class AppStart : MonoBehaviour
 {
 	protected void Start()
 	{
+		// Once the game server connection is up, the scene's proxies and servlets get theirs.
+		if (hcore.System.Instance.Connected)
+		{
+			if (ProxyVariable.CreateProxysCallback != null)
+				ProxyVariable.CreateProxysCallback(hcore.System.Instance.CreateProxy);
+			if (ServletVariable.CreateStubsCallback != null)
+				ServletVariable.CreateStubsCallback(hcore.System.Instance.CreateStub);
+		}
 		StreamingAssetsManager assets = Singleton<StreamingAssetsManager>.instance;
 		assets.BeginInitLocalOnly((e) =>
 		{

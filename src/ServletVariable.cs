@@ -67,6 +67,7 @@ public class ServletVariable : ScriptVariable
                     else
                     {
                         LogSystem<GameLog>.Warn("param not found!" + index);
+                        Serializer.SkipBuffer(type, ins);
                     }
                 }
                 // All params are loaded before the function runs, so it sees every argument.

@@ -13,6 +13,9 @@ public static class Program
 		// The resource server, when there is one, is a setting: never a fixed address.
 		StreamingAssetsManager.remoteUrl = Environment.GetEnvironmentVariable("FRAMEWORK_REMOTE_URL");
 		MainApplication.AppName = "Host";
+		// The stand-in game server on this machine; the address is the core system's setting.
+		var gameServer = new GameServer.StandInServer();
+		hcore.System.serverAddress = gameServer.Address;
 
 		bool postStarted = false;
 		MainApplication.OnPostStarted += () => postStarted = true;
@@ -31,7 +34,9 @@ public static class Program
 		{
 			StandInEngine.RunFrame();
 		}
-		Debug.Log("host: post-start " + (postStarted ? "ran" : "did not run") + ", constants " + VariableSystem.data.Count + ", frames " + Time.frameCount);
+		Debug.Log("host: post-start " + (postStarted ? "ran" : "did not run") + ", constants " + VariableSystem.data.Count
+			+ ", game server " + (hcore.System.Instance.Connected ? "connected" : "not connected") + ", frames " + Time.frameCount);
 		StandInEngine.Quit();
+		gameServer.Dispose();
 	}
 }

@@ -71,6 +71,7 @@ public class AppTests
 		MainApplication.OnAppStopped -= appStopped;
 		EventManager.RemoveEventHandler(onStopped);
 		FileLog.Init();
+		Scene.Restart();
 		Assert.Equal(new[] { "event", "app" }, stops);
 		Assert.True(Application.quitRequested);
 	}

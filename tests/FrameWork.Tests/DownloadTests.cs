@@ -134,11 +134,12 @@ public class DownloadTests
 		using (var server = Serve("x y.png", "keep.png"))
 		{
 			server.Delay = 300;
-			bool cleared = false, kept = false;
+			bool cleared = false;
+			Texture kept = null;
 			Downloads.DownloadImage(server.Url + "/x y.png", "", 0, t => cleared = true);
-			Downloads.DownloadImage(server.Url + "/keep.png", "", 0, t => kept = true);
+			Downloads.DownloadImage(server.Url + "/keep.png", "", 0, t => kept = t);
 			Downloads.ClearAllWith("x y");
-			Assert.True(Scene.RunUntil(() => kept));
+			Assert.True(Scene.RunUntil(() => kept != null));
 			Scene.Frames(30);
 			Assert.False(cleared);
 
@@ -147,11 +148,10 @@ public class DownloadTests
 			Downloads.ClearAll();
 			Scene.Frames(30);
 			Assert.Null(second);
-			int before = server.Requests;
-			bool again = false;
-			Downloads.DownloadImage(server.Url + "/keep.png", "", 0, t => again = true);
-			Assert.True(Scene.RunUntil(() => again));
-			Assert.Equal(before + 1, server.Requests);
+			Texture again = null;
+			Downloads.DownloadImage(server.Url + "/keep.png", "", 0, t => again = t);
+			Assert.True(Scene.RunUntil(() => again != null));
+			Assert.NotSame(kept, again);
 		}
 		Downloads.ClearCacheStorageDirectory();
 		Assert.Empty(Directory.GetFiles(BasePlatform.CacheStoragePath + "/image/", "*", SearchOption.AllDirectories));

@@ -13,6 +13,7 @@ public static class Scene
 {
 	public static readonly string Root = Path.Combine(Path.GetTempPath(), "FrameWorkTests", Guid.NewGuid().ToString("N"));
 	public static GameObject Main;
+	public static GameServer.StandInServer Server = new GameServer.StandInServer();
 	public static List<string> Errors = new List<string>();
 	static bool started;
 
@@ -27,12 +28,23 @@ public static class Scene
 				Errors.Add(text);
 		};
 		MainApplication.AppName = "Tests";
+		hcore.System.serverAddress = Server.Address;
+		RemoteCallTests.BuildScene();
 		MainApplication.OnPostStarted += () => started = true;
 		Main = new GameObject("Main");
 		Main.AddComponent<InitEngineOnLoad>();
 		Main.AddComponent<MainApplication>();
 		Main.AddComponent<AppStart>();
 		Assert.True(RunUntil(() => started), "the app did not start");
+	}
+
+	/// <summary>After a test stopped the app: reconnect and run the start component again.</summary>
+	public static void Restart()
+	{
+		hcore.System.Instance.Init("client");
+		started = false;
+		Main.AddComponent<AppStart>();
+		Assert.True(RunUntil(() => started), "the app did not start again");
 	}
 
 	/// <summary>Builds the scene on first use.</summary>

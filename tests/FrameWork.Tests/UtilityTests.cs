@@ -246,6 +246,7 @@ public class UtilityTests
 		{
 		}
 		FileLog.Init();
+		Scene.Restart();
 	}
 
 	[Fact]
