@@ -59,7 +59,7 @@ public class DownloadTests
 			Assert.Same(got, again);
 			Assert.Equal(1, server.Requests);
 
-			string cached = Downloads.GenerateCacheFileName(Uri.EscapeUriString(url), true, ".img");
+			string cached = Downloads.GenerateCacheFileName(url.Replace(" ", "%20"), true, ".img");
 			Assert.True(File.Exists(cached));
 			Downloads.ClearBy(url);
 			Texture checkedAgain = null;
@@ -112,7 +112,7 @@ public class DownloadTests
 		names.Add("shared.bin");
 		using (var server = Serve(names.ToArray()))
 		{
-			server.Delay = 200;
+			server.Delay = 500;
 			int done = 0;
 			for (int i = 0; i < 7; i++)
 				Downloads.DownloadBytes(server.Url + "/" + names[i] + "?" + Guid.NewGuid().ToString("N"), (ok, b) => { if (ok) done++; });

@@ -26,7 +26,7 @@ public class RemoteCallTests
 	/// The scene's remote services, placed as the editor would: a shop servlet of service 7 with a
 	/// call and a oneway method, its proxy, and a proxy of service 8 that no servlet serves.
 	/// </summary>
-	public static void BuildScene()
+	internal static void BuildScene()
 	{
 		remote = new GameObject("Remote");
 		price = Var(remote, 0);
