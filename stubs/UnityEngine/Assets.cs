@@ -17,8 +17,6 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
     }
 
     public class Texture2D : Texture
@@ -29,10 +27,9 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>The size is the engine's placeholder until an image is loaded.</summary>
         public Texture2D(int width, int height, TextureFormat format = TextureFormat.RGBA32, bool mipChain = false, bool linear = false)
         {
-            this.width = width;
-            this.height = height;
         }
 
         public bool LoadImage(byte[] bytes)
