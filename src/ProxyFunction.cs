@@ -70,7 +70,7 @@ public class ProxyFunction : MonoBehaviour
 
         void Get(ProxyFunctionParam p)
         {
-            p.variable.setValue(call.Get(0, p.variable.getType()));
+            p.variable.setValue(call.Get(p.index, p.variable.getType()));
         }
     }
 }

@@ -24,7 +24,8 @@ public class RemoteCallTests
 
 	/// <summary>
 	/// The scene's remote services, placed as the editor would: a shop servlet of service 7 with a
-	/// call and a oneway method, its proxy, and a proxy of service 8 that no servlet serves.
+	/// call and a oneway method, its proxy, a proxy of service 8 that no servlet serves, and a
+	/// proxy of service 9 whose stub the test registers.
 	/// </summary>
 	internal static void BuildScene()
 	{
@@ -52,6 +53,10 @@ public class RemoteCallTests
 		bank.serviceType = 8;
 		bank.interfaceName = "IBank";
 		bank.functions = new[] { ProxyFunction(bank, 1, false, 100) };
+		var calc = remote.AddComponent<ProxyVariable>();
+		calc.serviceType = 9;
+		calc.interfaceName = "ICalc";
+		calc.functions = new[] { ProxyFunction(calc, 1, false, 3000) };
 	}
 
 	static ServletFunctionParam ServletParam(int index, ScriptVariable variable)
@@ -123,6 +128,21 @@ public class RemoteCallTests
 		Assert.Equal(12, price.value);
 		Assert.Equal("apple", item.value);
 		Assert.Equal(0, result.value);
+
+		var stub = hcore.System.Instance.CreateStub(9, "ICalc");
+		stub.process = (ins, os, methodId, serviceType) =>
+		{
+			os.WriteCount(3);
+			hcore.Serializer.Save(os, 0, typeof(int), 1000);
+			hcore.Serializer.Save(os, 2, typeof(int), 13);
+			hcore.Serializer.Save(os, 3, typeof(int), 42);
+		};
+		var low = Var(go, 0);
+		var high = Var(go, 0);
+		Call(go, "ICalc", 1, "calc.reply", Param(go, 0, false, Var(go, 5)), Param(go, 2, true, low), Param(go, 3, true, high)).Run();
+		Assert.True(Scene.RunUntil(() => TallyAction.Count("calc.reply") == 1));
+		Assert.Equal(13, low.value);
+		Assert.Equal(42, high.value);
 		UnityEngine.Object.Destroy(go);
 	}
 
