@@ -31,6 +31,8 @@ public class GetTableDataMapFunc : ScriptAction
         CsvTableVariable tableVariable;
         if (CsvTableVariable.AllTables.TryGetValue(tableName, out tableVariable))
         {
+            // getById loads the table if no lookup has loaded it yet.
+            tableVariable.getById("", "");
             // The whole data map is written to the dictionary field, as the untyped map it holds.
             var map = new System.Collections.Generic.Dictionary<object, object>();
             foreach (var pair in tableVariable.DataMap)

@@ -218,14 +218,14 @@ public class TableTests
 
 		Assert.Empty(goods.DataMap);
 		Assert.Same(goods, tableField.csvTable);
+		getMap.Run();
+		Assert.Equal(3, map.datas.Count);
 		get.Run();
 		Assert.Equal("Shield", name.getValue());
 		Assert.Equal(new List<int>(), ids.getValue());
 		Assert.Equal(2, goods.Index1Map["weapon"].Count);
 		Assert.Equal(2, goods.Index2Map["3"].Count);
 		Assert.Null(goods.getById("101", ""));
-		getMap.Run();
-		Assert.Equal(3, map.datas.Count);
 		Assert.Same(goods.getById("102", "3"), map.datas["102:3"]);
 
 		var single = new GameObject("Single");
