@@ -198,12 +198,12 @@ public class DownloadManager : Singleton<DownloadManager>
     public string GenerateCacheFileName(string url,bool image,string fileextention)
     {
         // Base64 hash made safe for file names by dropping the '=' padding and swapping '+' and
-        // '/'. The files are spread over 32 subfolders; for example a hash code of -45 gives -45 %
-        // 32 = -13, so folder 13.
+        // '/'. The files are spread over 32 subfolders by a hash that is the same in every run; for
+        // example a hash code of -45 gives -45 % 32 = -13, so folder 13.
         string path = HashUtils.ComputeStringHash(url).TrimEnd(padding).Replace('+', '-').Replace('/', '_');
         if (image)
-            return BasePlatform.CacheStoragePath + "/image/" + Math.Abs(path.GetHashCode() % 32) + "/" + path + fileextention;
-        return BasePlatform.CacheStoragePath + "/data/" + Math.Abs(path.GetHashCode() % 32) + "/" + path + fileextention;
+            return BasePlatform.CacheStoragePath + "/image/" + Math.Abs((int)Hash.hash(path) % 32) + "/" + path + fileextention;
+        return BasePlatform.CacheStoragePath + "/data/" + Math.Abs((int)Hash.hash(path) % 32) + "/" + path + fileextention;
     }
     /// <summary>
     /// Never overwrites an existing file; errors are logged, not thrown.

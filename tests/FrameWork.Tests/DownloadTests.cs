@@ -41,6 +41,8 @@ public class DownloadTests
 		Assert.True(Scene.RunUntil(() => results.Count == 3));
 		Downloads.DownloadBytes("", (ok, bytes) => results.Add(ok + ":" + (bytes == null)));
 		Assert.Equal(new[] { "True:data of file.bin", "False:True", "True:data of file.bin", "False:True" }, results);
+		// The same file in every run: folder 12 by the name's FNV-1a hash.
+		Assert.Equal(BasePlatform.CacheStoragePath + "/data/12/YWE32pmaEo6cyigO-M6fCQ.data", Downloads.GenerateCacheFileName("http://cdn.test/file.bin", false, ".data"));
 	}
 
 	[Fact]
