@@ -192,6 +192,6 @@ public class ResourceTests
 		Scene.Ensure();
 		Assert.Equal(60, VariableSystem.Get<int>(1));
 		Assert.Equal("Welcome, Ann!", StrDictionary.GetStr(1, "Ann"));
-		Assert.True(Table_UIWnd.getByName("Login").IsMainWnd);
+		Assert.Equal(3, VariableSystem.data.Count);
 	}
 }
