@@ -56,6 +56,8 @@ public class Timer : MonoBehaviour
             m_RemainDelay = Delay - playingSeconds;
 			if (m_RemainDelay <= 0.0f)
 			{
+                // Below zero, so that OnStart fires only once, even when the delay ends at exactly 0.
+                m_RemainDelay = -1.0f;
                 if (OnStart != null)
                 {
                     OnStart();

@@ -138,10 +138,16 @@ public class UtilityTests
 		component.Duration = 0.1f;
 		component.OnStart = () => events.Add("start@" + Time.frameCount);
 		component.OnStop = () => events.Add("stop@" + Time.frameCount);
+		var now = go.AddComponent<Timer>();
+		now.Duration = 0.1f;
+		now.OnStart = () => events.Add("now");
+		now.OnStop = () => events.Add("now done");
 		int first = Time.frameCount;
 		go.SetActive(true);
 		Scene.Frames(15);
 		UnityEngine.Object.Destroy(go);
+		Assert.Equal(1, events.RemoveAll(e => e == "now"));
+		Assert.Equal(1, events.RemoveAll(e => e == "now done"));
 		Assert.Equal(2, events.Count);
 		Assert.StartsWith("start@", events[0]);
 		int started = int.Parse(events[0].Substring(6)), stopped = int.Parse(events[1].Substring(5));
