@@ -18,7 +18,8 @@ public class ScriptAction : MonoBehaviour
     public void Run()
     {
         // The counter goes up before the check and down on both paths, which keeps it balanced
-        // when a call is refused. An exception from RunImp skips the decrement.
+        // when a call is refused. An exception from RunImp takes it down too, then goes on to the
+        // caller.
         _calldepth++;
         // Calls beyond depth 100 are logged and skipped, so runaway recursion through chained
         // actions stops.
@@ -31,7 +32,15 @@ public class ScriptAction : MonoBehaviour
             if (debug)
                 LogSystem<FrameworkLog>.Info("[Run]name:" + name + " type:" + this.GetType().Name + " path:" + transform.GetFullPath());
 
-            RunImp();
+            try
+            {
+                RunImp();
+            }
+            catch
+            {
+                _calldepth--;
+                throw;
+            }
         }
         _calldepth--;
     }

@@ -156,6 +156,8 @@ public class ScriptingTests
 		Scene.Frames(6);
 		Assert.Equal(3, no.runs);
 
+		branch.Condition = Var(go, "not a bool");
+		Assert.Throws<InvalidCastException>(() => branch.Run());
 		var loop = go.AddComponent<ScriptActions>();
 		loop.actions = new ScriptAction[] { loop, yes };
 		var errors = Scene.ErrorsDuring(() => loop.Run());
