@@ -36,15 +36,15 @@ public class ScriptFunctionManager : Singleton<ScriptFunctionManager>
     }
 
     /// <summary>
-    /// Each handler runs in registration order: inputs are copied in, the handler runs, then
-    /// outputs are copied back.
+    /// Each handler registered when the call begins runs in registration order: inputs are copied
+    /// in, the handler runs, then outputs are copied back.
     /// </summary>
     public void Call(CallScriptFunc call)
     {
         List<ScriptFunction> handlers = null;
         if (_handlers.TryGetValue(call.eventName, out handlers))
         {
-            foreach (ScriptFunction handler in handlers)
+            foreach (ScriptFunction handler in handlers.ToArray())
             {
                 // Only non-out parameters are pushed into the handler, matched by name; names the
                 // handler lacks are skipped.

@@ -421,7 +421,31 @@ public class ScriptingTests
 		input.value = 1;
 		call.Run();
 		Assert.Equal(40, output.value);
+
+		var popup = Host("Popup");
+		popup.SetActive(false);
+		var hide = popup.AddComponent<SetActiveFunc>();
+		hide.obj = popup;
+		var close = popup.AddComponent<ScriptFunction>();
+		close.funcName = "Close";
+		close.func = hide;
+		var listener = Host("Listener");
+		listener.SetActive(false);
+		var closed = listener.AddComponent<CountingAction>();
+		var alsoClose = listener.AddComponent<ScriptFunction>();
+		alsoClose.funcName = "Close";
+		alsoClose.func = closed;
+		popup.SetActive(true);
+		listener.SetActive(true);
+		var callClose = go.AddComponent<CallScriptFunc>();
+		callClose.eventName = "Close";
+		callClose.eventParams = new ScriptFunctionParam[0];
+		callClose.Run();
+		Assert.False(popup.activeSelf);
+		Assert.Equal(1, closed.runs);
 		UnityEngine.Object.Destroy(go);
+		UnityEngine.Object.Destroy(popup);
+		UnityEngine.Object.Destroy(listener);
 	}
 
 	static ScriptFunctionParam Param(GameObject go, string name, bool isOut, ScriptVariable variable)
