@@ -49,11 +49,9 @@ namespace UnityEngine
         }
 
         public static string streamingAssetsPath { get; set; } = Path.Combine(root, "StreamingAssets");
-        public static bool quitRequested { get; private set; }
-
+        /// <summary>The host ends its frame loop itself; the stand-in has nothing to close.</summary>
         public static void Quit()
         {
-            quitRequested = true;
         }
 
         internal static void Log(string message, string stack, LogType type)

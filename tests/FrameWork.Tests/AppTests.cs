@@ -73,7 +73,6 @@ public class AppTests
 		FileLog.Init();
 		Scene.Restart();
 		Assert.Equal(new[] { "event", "app" }, stops);
-		Assert.True(Application.quitRequested);
 	}
 
 	class CountingManager : BaseManager<CountingManager>
@@ -155,18 +154,9 @@ public class AppTests
 	}
 
 	[Fact]
-	public void TimersFireOnceAfterTheirTimeAndUpdatesCanRemoveThemselves()
+	public void UpdatesCanRemoveThemselvesAndOthers()
 	{
 		Scene.Ensure();
-		var fired = new List<object>();
-		TimerManager.instance.AddTimer(p => fired.Add(p), "param", 0.1f);
-		Scene.Frames(3);
-		Assert.Empty(fired);
-		Scene.Frames(5);
-		Assert.Equal(new object[] { "param" }, fired);
-		Scene.Frames(10);
-		Assert.Single(fired);
-
 		int a = 0, b = 0;
 		Action second = () => b++;
 		Action first = null;

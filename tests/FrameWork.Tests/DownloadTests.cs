@@ -145,10 +145,12 @@ public class DownloadTests
 			Scene.Frames(30);
 			Assert.False(cleared);
 
+			server.Delay = 0;
 			Texture second = null;
 			Downloads.DownloadImage(server.Url + "/x y.png", "", 0, t => second = t);
 			Downloads.ClearAll();
-			Scene.Frames(30);
+			long until = hcore.TimeUtility.currentTimeMillis + 300;
+			Assert.True(Scene.RunUntil(() => hcore.TimeUtility.currentTimeMillis > until));
 			Assert.Null(second);
 			Texture again = null;
 			Downloads.DownloadImage(server.Url + "/keep.png", "", 0, t => again = t);

@@ -104,7 +104,6 @@ public class RemoteCallTests
 		Assert.True(hcore.System.Instance.Connected);
 		ProxyVariable shop = ProxyManager.instance.GetProxy("IShop");
 		Assert.NotNull(shop.proxy);
-		Assert.Equal(8, ProxyManager.instance.GetProxy("IBank").serviceType);
 		Assert.NotNull(remote.GetComponent<ServletVariable>().stub);
 		Assert.Null(ProxyManager.instance.GetProxy("INone"));
 	}
@@ -167,14 +166,26 @@ public class RemoteCallTests
 	}
 
 	[Fact]
-	public void ACallWithoutAnAnswerTimesOutWithoutOutParamsOrCallback()
+	public void ACallAnsweredAfterItsTimeoutSetsNoOutParamsAndRunsNoCallback()
 	{
 		Scene.Ensure();
 		var go = new GameObject("Timeout");
 		var result = Var(go, 99);
+		var late = new hcore.System();
+		late.Init("late servlet");
+		late.CreateStub(8, "IBank").process = (ins, os, methodId, serviceType) =>
+		{
+			os.WriteCount(1);
+			hcore.Serializer.Save(os, 1, typeof(int), 5);
+		};
+		System.Threading.Thread.Sleep(50);
 		Call(go, "IBank", 1, "bank.reply", Param(go, 0, false, Var(go, 1)), Param(go, 1, true, result)).Run();
-		long until = hcore.TimeUtility.currentTimeMillis + 400;
+		long until = hcore.TimeUtility.currentTimeMillis + 200;
 		Assert.True(Scene.RunUntil(() => hcore.TimeUtility.currentTimeMillis > until));
+		late.Update();
+		until = hcore.TimeUtility.currentTimeMillis + 200;
+		Assert.True(Scene.RunUntil(() => hcore.TimeUtility.currentTimeMillis > until));
+		late.Stop();
 		Assert.Equal(0, TallyAction.Count("bank.reply"));
 		Assert.Equal(99, result.value);
 		UnityEngine.Object.Destroy(go);

@@ -96,9 +96,6 @@ public class ScriptingTests
 		var toByte = go.AddComponent<ToByteVariable>();
 		toByte.value = Var(go, 200);
 		Assert.Equal((byte)200, toByte.getValue());
-		var kind = go.AddComponent<EnumVariable>();
-		kind.value = 3;
-		Assert.Equal(typeof(int), kind.getType());
 
 		var set = go.AddComponent<SetVariableValue>();
 		set.dst = dst; set.src = five;

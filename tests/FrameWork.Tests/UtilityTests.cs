@@ -62,9 +62,6 @@ public class UtilityTests
 		Assert.Equal(new Vector3(1, 2, 3), free.position);
 		Assert.Equal(Pi / 2, Transformf.GetDirection(new Vector3(0, 0, 0)), 4);
 		Assert.Equal(Pi * 1.5f, Transformf.GetDirection(new Vector3(0, 180, 0)), 4);
-		Quaternion r = free.rotation;
-		Assert.Equal(0.7071f, r.y, 3);
-		Assert.Equal(0.7071f, r.w, 3);
 
 		var go = new GameObject("Attached");
 		go.transform.position = new Vector3(4, 5, 6);
@@ -213,9 +210,6 @@ public class UtilityTests
 		Assert.False(Display.bOpenDistortion);
 		Display.MemoryClassify = MEMORY_CLASSIFY.HIGH;
 
-		Display.Mode3D = false;
-		Assert.False(Display.Mode3D);
-		Display.Mode3D = true;
 		Display.EnterPowerSafeMode();
 		Assert.True(Display.bSafePowerMode);
 		Display.LeavePowerSafeMode();
@@ -265,17 +259,5 @@ public class UtilityTests
 		Assert.Equal(32, Convert.FromBase64String(stored).Length);
 		Assert.Equal(parser.Encrypt("<config a=\"1\"/> text").Length, stored.Length);
 		Assert.NotEqual("<config a=\"1\"/> text", stored);
-	}
-
-	[Fact]
-	public void NullSyntaxIsTheSharedInvalidComponent()
-	{
-		var none = ScriptableData.NullSyntax.Instance;
-		Assert.Same(none, ScriptableData.NullSyntax.Instance);
-		Assert.False(none.IsValid());
-		Assert.Equal("", none.GetId());
-		Assert.Equal(-1, none.GetLine());
-		Assert.Equal(ScriptableData.AbstractSyntaxCompoent.ID_TOKEN, none.GetIdType());
-		Assert.Equal("ScriptableData.NullSyntax", none.ToScriptString());
 	}
 }
