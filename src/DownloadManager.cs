@@ -468,7 +468,7 @@ public class DownloadManager : Singleton<DownloadManager>
     public void DelImageCache(string url)
     {
         // Downloads are keyed by the escaped url; images use the ".img" extension.
-        url = System.Uri.EscapeUriString(url);
+        url = Uri.EscapeUriString(url);
         string cachedFile = GenerateCacheFileName(url,true, ".img");
         if (File.Exists(cachedFile))
         {
@@ -491,7 +491,7 @@ public class DownloadManager : Singleton<DownloadManager>
             return;
         }
         // Downloads and textures are stored under the escaped url.
-        url = System.Uri.EscapeUriString(url);
+        url = Uri.EscapeUriString(url);
         StopDownload(url);
 
         if (_TextureCache.ContainsKey(url))

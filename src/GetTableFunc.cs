@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 public class GetTableFunc : ScriptAction
 {
     [ReadOnly]
@@ -34,7 +36,7 @@ public class GetTableDataMapFunc : ScriptAction
             // getById loads the table if no lookup has loaded it yet.
             tableVariable.getById("", "");
             // The whole data map is written to the dictionary field, as the untyped map it holds.
-            var map = new System.Collections.Generic.Dictionary<object, object>();
+            var map = new Dictionary<object, object>();
             foreach (var pair in tableVariable.DataMap)
                 map.Add(pair.Key, pair.Value);
             dictionary.setValue(map);

@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 /*
@@ -194,7 +195,7 @@ public class CollectionCountVariable : ScriptVariable
 			LogError("null data!");
 			return 0;
 		}
-		System.Collections.ICollection collection = data.getValue() as System.Collections.ICollection;
+		ICollection collection = data.getValue() as ICollection;
 		return collection == null ? 0 : collection.Count;
 	}
 

@@ -1,6 +1,7 @@
 using hcore;
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Reflection;
 
 /// <summary>
@@ -64,7 +65,7 @@ public class IsCollectionEmptyVariable : ScriptVariable
 			LogError("null data!");
 			return true;
 		}
-		System.Collections.ICollection collection = data.getValue() as System.Collections.ICollection;
+		ICollection collection = data.getValue() as ICollection;
 		return collection == null || collection.Count == 0;
 	}
 	public override System.Type getType ()

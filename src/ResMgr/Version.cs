@@ -208,7 +208,8 @@ namespace ResMgr
 				{
 					if (error != null)
 					{
-						_error = _error ?? new Exception("version list of " + name + " not read: " + error);
+						if (_error == null)
+							_error = new Exception("version list of " + name + " not read: " + error);
 					}
 					else
 					{
@@ -252,7 +253,8 @@ namespace ResMgr
 				{
 					if (www.error != null)
 					{
-						failure = failure ?? new Exception("remote version list of " + name + " not read: " + www.error);
+						if (failure == null)
+							failure = new Exception("remote version list of " + name + " not read: " + www.error);
 					}
 					else
 					{

@@ -5,10 +5,5 @@ namespace ScriptableData
     /// </summary>
     public interface ISyntaxComponent
     {
-        bool IsValid();
-        string GetId();
-        int GetIdType();
-        int GetLine();
-        string ToScriptString();
     }
 }

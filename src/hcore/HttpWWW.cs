@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -19,7 +20,7 @@ namespace hcore
             var www = new HttpWWW();
             www.url = url;
             www._task = url.StartsWith("file://")
-                ? Task.Run(() => File.ReadAllBytes(new global::System.Uri(url).LocalPath))
+                ? Task.Run(() => File.ReadAllBytes(new Uri(url).LocalPath))
                 : Task.Run(() => client.GetByteArrayAsync(url));
             return www;
         }

@@ -1,3 +1,5 @@
+using System;
+
 namespace hcore
 {
     /// <summary>
@@ -18,7 +20,7 @@ namespace hcore
         /// </summary>
         public void Resize(int size)
         {
-            global::System.Array.Resize(ref buffer, size);
+            Array.Resize(ref buffer, size);
         }
     }
 
@@ -38,7 +40,7 @@ namespace hcore
         {
             if (_buffer.length == _buffer.buffer.Length)
             {
-                _buffer.Resize(global::System.Math.Max(16, _buffer.buffer.Length * 2));
+                _buffer.Resize(Math.Max(16, _buffer.buffer.Length * 2));
             }
             _buffer.buffer[_buffer.length++] = b;
         }
@@ -118,7 +120,7 @@ namespace hcore
                 throw new InternerErrorException("read past the end of the stream");
             }
             byte[] data = new byte[count];
-            global::System.Array.Copy(_buffer.buffer, _offset, data, 0, count);
+            Array.Copy(_buffer.buffer, _offset, data, 0, count);
             _offset += count;
             return data;
         }

@@ -115,7 +115,7 @@ namespace hcore
             }
             byte[] args = Rest(reader);
             var ins = new NetBuffer(args.Length);
-            global::System.Array.Copy(args, ins.buffer, args.Length);
+            Array.Copy(args, ins.buffer, args.Length);
             ins.length = args.Length;
             var reply = new NetBuffer(16);
             servlet.process(new NetInStream(ins), new NetOutStream(reply), methodId, serviceType);
@@ -299,7 +299,7 @@ namespace hcore
         internal void OnReply(byte[] reply)
         {
             _reply = new NetBuffer(reply.Length);
-            global::System.Array.Copy(reply, _reply.buffer, reply.Length);
+            Array.Copy(reply, _reply.buffer, reply.Length);
             _reply.length = reply.Length;
             if (reply.Length == 0)
             {

@@ -241,7 +241,8 @@ namespace hcore
         {
             if (type == typeof(object) || type.IsInstanceOfType(value))
                 return value;
-            return global::System.Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type);
+            Type underlying = Nullable.GetUnderlyingType(type);
+            return Convert.ChangeType(value, underlying != null ? underlying : type);
         }
 
         static object LoadTyped(NetInStream ins, Type type)

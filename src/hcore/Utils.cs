@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -41,7 +43,7 @@ namespace hcore
 
         public static string ComputeStringHash(byte[] data)
         {
-            return global::System.Convert.ToBase64String(MD5.HashData(data));
+            return Convert.ToBase64String(MD5.HashData(data));
         }
     }
 
@@ -52,11 +54,11 @@ namespace hcore
         /// </summary>
         public static long currentTimeMillis
         {
-            get { return global::System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+            get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
         }
     }
 
-    public class InternerErrorException : global::System.Exception
+    public class InternerErrorException : Exception
     {
         public InternerErrorException(string message) : base(message)
         {
@@ -68,12 +70,12 @@ namespace hcore
     /// </summary>
     public interface Table
     {
-        void Load(global::System.Collections.Generic.List<string> columns);
+        void Load(List<string> columns);
     }
 
     public interface IBaseCsvConfig
     {
-        void LoadAsync(global::System.Action<bool> action = null);
+        void LoadAsync(Action<bool> action = null);
         bool IsToReload();
         void Clear();
     }
