@@ -94,6 +94,11 @@ public class CsvParser
 					mLine += mBuffer[mCurOffset].ToString();
 					mCurOffset++;
 				}	
+				// A quote that never closes runs to the end of the buffer, which ends the line.
+				if(mCurOffset >= mBuffer.Length)
+				{
+					break;
+				}
 			}
 			
 			if(!_isEndOfLine(mBuffer[mCurOffset]))

@@ -33,9 +33,9 @@ public class DispatchEventAction : ScriptAction
         }
         var fields = ScriptableUtils.getFields(type);
         object[] para = new object[fields.Count];
-        // The argument array is sized to the field count, so the event type needs a constructor
-        // with that many object parameters.
-        object arg = Activator.CreateInstance(type,para);
+        // An event type with a parameterless constructor is built with it; otherwise the argument
+        // array is sized to the field count, for a constructor with that many object parameters.
+        object arg = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : Activator.CreateInstance(type,para);
         if(arg == null)
         {
             LogError("");

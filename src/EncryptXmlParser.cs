@@ -26,6 +26,8 @@ public class EncryptXmlParser
         rDel.Key = keyArray;
         rDel.Mode = CipherMode.CBC;
         rDel.Padding = PaddingMode.PKCS7;
+        // The IV is not stored with the text, so both sides use the same one.
+        rDel.IV = new byte[16];
         ICryptoTransform cTransform = rDel.CreateEncryptor();
         byte[] toEncryptArray = Encoding.UTF8.GetBytes(toE);
         // PKCS7 pads to the next 16-byte block. For example, 20 bytes of text gives 32 bytes of
@@ -37,13 +39,14 @@ public class EncryptXmlParser
 
     public string Decrypt(string toD)
     {
-        // Key, mode and padding must stay identical to Encrypt.
+        // Key, IV, mode and padding must stay identical to Encrypt.
         byte[] keyArray = Encoding.UTF8.GetBytes("REPLACE_WITH_32_BYTE_SECRET_KEY!");//256/8=32 bit  
 
         RijndaelManaged rDel = new RijndaelManaged();
         rDel.Key = keyArray;
         rDel.Mode = CipherMode.CBC;
         rDel.Padding = PaddingMode.PKCS7;
+        rDel.IV = new byte[16];
         ICryptoTransform cTransform = rDel.CreateDecryptor();
         byte[] toEncryptArray = Convert.FromBase64String(toD);
         byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);

@@ -19,6 +19,6 @@ public class ProtoVariable : ScriptVariable
 
     public override Type getType()
     {
-        return data.GetType();
+        return data == null ? null : data.GetType();
     }
 }

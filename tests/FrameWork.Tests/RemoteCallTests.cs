@@ -131,15 +131,18 @@ public class RemoteCallTests
 		var stub = hcore.System.Instance.CreateStub(9, "ICalc");
 		stub.process = (ins, os, methodId, serviceType) =>
 		{
-			os.WriteCount(3);
+			os.WriteCount(4);
 			hcore.Serializer.Save(os, 0, typeof(int), 1000);
+			hcore.Serializer.Save(os, 1, typeof(string), "sum");
 			hcore.Serializer.Save(os, 2, typeof(int), 13);
 			hcore.Serializer.Save(os, 3, typeof(int), 42);
 		};
 		var low = Var(go, 0);
 		var high = Var(go, 0);
-		Call(go, "ICalc", 1, "calc.reply", Param(go, 0, false, Var(go, 5)), Param(go, 2, true, low), Param(go, 3, true, high)).Run();
+		var message = go.AddComponent<ProtoVariable>();
+		Call(go, "ICalc", 1, "calc.reply", Param(go, 0, false, Var(go, 5)), Param(go, 1, true, message), Param(go, 2, true, low), Param(go, 3, true, high)).Run();
 		Assert.True(Scene.RunUntil(() => TallyAction.Count("calc.reply") == 1));
+		Assert.Equal("sum", message.data);
 		Assert.Equal(13, low.value);
 		Assert.Equal(42, high.value);
 		UnityEngine.Object.Destroy(go);

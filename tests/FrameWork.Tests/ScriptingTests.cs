@@ -484,6 +484,14 @@ public class ScriptingTests
 		Assert.Equal(77, sent.score);
 		Assert.Equal(77, score.value);
 		Assert.Equal(1, handled.runs);
+		dispatch.eventName = "E_CheckEnterSceneComplete";
+		dispatch.funcParams = new[] { new DispatchEventAction.Param { name = "completed", variable = Var(go, false) } };
+		E_CheckEnterSceneComplete check = null;
+		EventDelegate<E_CheckEnterSceneComplete> checkHandler = e => check = e;
+		EventManager.RegisterEventHandler(checkHandler);
+		dispatch.Run();
+		EventManager.RemoveEventHandler(checkHandler);
+		Assert.False(check.completed);
 		UnityEngine.Object.Destroy(go);
 		EventManager.DispatchEvent(new E_Score(null, null));
 		Assert.Equal(1, handled.runs);

@@ -105,6 +105,10 @@ public class TableTests
 		Assert.True(parser.parseLine());
 		Assert.Equal(new[] { "last" }, parser.getRecords());
 		Assert.False(parser.parseLine());
+		parser = new CsvParser();
+		Assert.True(parser.init("h1\nh2\nh3\nh4\na\t\"open"));
+		Assert.True(parser.parseLine());
+		Assert.Equal(new[] { "a", "open" }, parser.getRecords());
 	}
 
 	[Fact]

@@ -259,5 +259,6 @@ public class UtilityTests
 		Assert.Equal(32, Convert.FromBase64String(stored).Length);
 		Assert.Equal(parser.Encrypt("<config a=\"1\"/> text").Length, stored.Length);
 		Assert.NotEqual("<config a=\"1\"/> text", stored);
+		Assert.Equal("<config a=\"1\"/> text", new EncryptXmlParser().Decrypt(stored));
 	}
 }
