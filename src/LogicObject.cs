@@ -102,8 +102,8 @@ public class LogicObject : MessageDispatcher
 	public T GetComponent<T>() where T : ObjectComponent
 	{
 		int index = ObjectComponent.getComponentType(typeof(T));
-		// The table is indexed before the -1 check, so an unattributed type (-1) throws here.
-		int index2 = _allComponentIndexs[index];
+		// An unattributed type (-1) has no slot in the table.
+		int index2 = index != -1 ? _allComponentIndexs[index] : -1;
 		if (index != -1 && index2 != -1) 
 		{
 			if(index2 < _allComponents.Count)
@@ -115,7 +115,7 @@ public class LogicObject : MessageDispatcher
 	
 	public ObjectComponent GetComponent(int componentType)
 	{
-		int index2 = _allComponentIndexs[componentType];
+		int index2 = componentType != -1 ? _allComponentIndexs[componentType] : -1;
 		if (componentType != -1 && index2 != -1) 
 		{
 			if(index2 < _allComponents.Count)
@@ -133,7 +133,9 @@ public class LogicObject : MessageDispatcher
 			return;
 		}
 		// Same order as in the other overloads: record the index, add, set the owner, then Awake.
-		_allComponentIndexs[index] = _allComponents.Count;
+		// An unattributed type (-1) is added without a slot.
+		if (index != -1)
+			_allComponentIndexs[index] = _allComponents.Count;
 		_allComponents.Add(component);
 		component.logicObject = this;
 		component.Awake();
@@ -146,7 +148,8 @@ public class LogicObject : MessageDispatcher
 			LogSystem<LogicLog>.Error("AddComponent duplicate type: "+index);
 			return;
 		}
-		_allComponentIndexs[index] = _allComponents.Count;
+		if (index != -1)
+			_allComponentIndexs[index] = _allComponents.Count;
 		_allComponents.Add(component);
 		component.logicObject = this;
 		component.Awake();
@@ -160,7 +163,8 @@ public class LogicObject : MessageDispatcher
 			LogSystem<LogicLog>.Error("AddComponent duplicate type: "+index);
 			return default(T);
 		}
-		_allComponentIndexs[index] = _allComponents.Count;
+		if (index != -1)
+			_allComponentIndexs[index] = _allComponents.Count;
 		_allComponents.Add(component);
 		component.logicObject = this;
 		component.Awake();
@@ -169,7 +173,7 @@ public class LogicObject : MessageDispatcher
 	
 	public T GetGfxComponent<T>() where T : class, IComponentGfx{
 		int index = ObjectComponent.getComponentType(typeof(T));
-		int index2 = _allGfxComponentIndexs[index];
+		int index2 = index != -1 ? _allGfxComponentIndexs[index] : -1;
 		if (index != -1 && index2 != -1) 
 		{
 			if(index2 < _allGfxComponents.Count)
@@ -185,7 +189,8 @@ public class LogicObject : MessageDispatcher
 			LogSystem<LogicLog>.Error("AddComponent duplicate type: "+index);
 			return;
 		}
-		_allGfxComponentIndexs[index] = _allGfxComponents.Count;
+		if (index != -1)
+			_allGfxComponentIndexs[index] = _allGfxComponents.Count;
 		_allGfxComponents.Add(component);
 	}
 	

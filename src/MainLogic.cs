@@ -104,9 +104,9 @@ public class MainLogic
 
         // Lists rotate so actions queued this frame run in the next Update: anything added during
         // the loop lands in a fresh list.
-        List<Action> tempFunctionList = _nextFramePostFunctions;
-        _nextFramePostFunctions = _curFramePostFunctions;
-        _curFramePostFunctions = new List<Action>();
+        List<Action> tempFunctionList = _curFramePostFunctions;
+        _curFramePostFunctions = _nextFramePostFunctions;
+        _nextFramePostFunctions = new List<Action>();
 
         foreach (Action func in tempFunctionList)
         {

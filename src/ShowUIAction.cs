@@ -55,13 +55,13 @@ public class ShowUIAction : ScriptAction
                 OnShowUIParams uiParams = behavior.GetComponentInChildren<OnShowUIParams>();
                 if (uiParams != null)
                 {
-                    // Every show parameter is copied into each same-named slot that has a
-                    // variable; unmatched names are ignored.
+                    // Every show parameter that has a variable is copied into each same-named
+                    // slot that has one; unmatched names are ignored.
                     for (int i = 0; i < showParams.Length; i++)
                     {
                         for (int j = 0; j < uiParams.showParams.Length; j++)
                         {
-                            if (uiParams.showParams[j].name == showParams[i].name && uiParams.showParams[j].variable != null)
+                            if (uiParams.showParams[j].name == showParams[i].name && uiParams.showParams[j].variable != null && showParams[i].variable != null)
                             {
                                 uiParams.showParams[j].variable.setValue(showParams[i].variable.getValue());
                             }

@@ -45,11 +45,17 @@ public class VariableFieldVariable : ScriptVariable
     /// </summary>
     public override System.Type getType()
     {
-        if (variable.getType() == null)
+        if (variable == null || variable.getType() == null)
+        {
             LogError("");
+            return null;
+        }
         var fieldInfo = ScriptableUtils.getFieldType(variable.getType(), field);
         if (fieldInfo == null)
+        {
             LogError("");
+            return null;
+        }
         return fieldInfo.FieldType ;
     }
 }
