@@ -118,6 +118,8 @@ public class DownloadManager : Singleton<DownloadManager>
         if (string.IsNullOrEmpty(path))
         {
             LogSystem<FrameworkLog>.Error("empty url!");
+            if (callback != null)
+                callback(BrokenTexture);
             return;
         }
         // Texture cache hits complete synchronously without touching the queues.
@@ -215,9 +217,8 @@ public class DownloadManager : Singleton<DownloadManager>
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                FileStream fs = File.Create(path, data.Length);
-                fs.Write(data, 0, data.Length);
-                fs.Close();
+                using (FileStream fs = File.Create(path, data.Length))
+                    fs.Write(data, 0, data.Length);
             }
             catch (Exception e)
             {
@@ -264,9 +265,8 @@ public class DownloadManager : Singleton<DownloadManager>
                         try
                         {
                             Directory.CreateDirectory(Path.GetDirectoryName(path));
-							FileStream fs = File.Create(path, www.bytes.Length);
-                            fs.Write(www.bytes, 0, www.bytes.Length);
-                            fs.Close();
+							using (FileStream fs = File.Create(path, www.bytes.Length))
+                                fs.Write(www.bytes, 0, www.bytes.Length);
                         }
                         catch (Exception e)
                         {
@@ -326,9 +326,8 @@ public class DownloadManager : Singleton<DownloadManager>
                             try
                             {
                                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                                FileStream fs = File.Create(path, www.bytes.Length);
-                                fs.Write(www.bytes, 0, www.bytes.Length);
-                                fs.Close();
+                                using (FileStream fs = File.Create(path, www.bytes.Length))
+                                    fs.Write(www.bytes, 0, www.bytes.Length);
                             }
                             catch (Exception e)
                             {
@@ -341,8 +340,8 @@ public class DownloadManager : Singleton<DownloadManager>
                 {
                     LogSystem<FrameworkLog>.Error("StartDownloadBytes ERROR:" + www.error + "  url:" + www.url);
                 }
-                // Failure is reported to callers as an empty path.
-                if (!sucess)
+                // Failure, or no file written, is reported to callers as an empty path.
+                if (!sucess || !File.Exists(path))
                     path = "";
             }
         }
@@ -388,9 +387,8 @@ public class DownloadManager : Singleton<DownloadManager>
                     try
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(path));
-                        FileStream fs = File.Create(path, www.bytes.Length);
-                        fs.Write(www.bytes, 0, www.bytes.Length);
-                        fs.Close();
+                        using (FileStream fs = File.Create(path, www.bytes.Length))
+                            fs.Write(www.bytes, 0, www.bytes.Length);
                     }
                     catch (Exception e)
                     {
@@ -403,7 +401,11 @@ public class DownloadManager : Singleton<DownloadManager>
                         string filehash = HashUtils.ComputeStringHash(www.bytes);
 						if (!filehash.StartsWith(hash))
                         {
+                            // The cached copy is corrupt: it is dropped and reported as a failure.
                             File.Delete(path);
+                            _DownloadingList[fullUrl].OnImageDownload(null);
+                            _DownloadingList.Remove(fullUrl);
+                            yield break;
                         }
                     }
                 }
@@ -696,15 +698,33 @@ public class DownloadManager : Singleton<DownloadManager>
         }
         public void OnBytesDownload(bool sucess, byte[] bytes)
         {
-            // Exceptions thrown here are not caught, so they reach the coroutine and stop the
-            // callbacks that come later.
+            // As for images, exceptions thrown by a callback are logged so the other callers still
+            // run and the download is still finished.
             if (downloadByteCallback != null)
-                downloadByteCallback(sucess, bytes);
+            {
+                try
+                {
+                    downloadByteCallback(sucess, bytes);
+                }
+                catch (Exception e)
+                {
+                    LogSystem<FrameworkLog>.Error("OnBytesDownload " + downloadByteCallback + " " + e.Message);
+                }
+            }
         }
         public void OnDownloadLocal(string path)
         {
             if (downloadLocalCallback != null)
-                downloadLocalCallback(path);
+            {
+                try
+                {
+                    downloadLocalCallback(path);
+                }
+                catch (Exception e)
+                {
+                    LogSystem<FrameworkLog>.Error("OnDownloadLocal " + downloadLocalCallback + " " + e.Message);
+                }
+            }
         }
     }
 

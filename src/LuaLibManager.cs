@@ -143,6 +143,7 @@ public class AssetLoader : Singleton<AssetLoader>
 						return;
 					}
 				}
+				onLoad(null);
 			}, unload);
 		}
 	}
@@ -203,7 +204,7 @@ public class AssetLoader : Singleton<AssetLoader>
 
 	public void LoadAsset<T>(string name, Action<T> onLoad, bool unload = true) where T : UnityEngine.Object
 	{
-		LoadFromCache(name, onLoad, LoadAssetImp<T>, true);
+		LoadFromCache(name, onLoad, LoadAssetImp<T>, unload);
 	}
 
 
@@ -224,6 +225,7 @@ public class AssetLoader : Singleton<AssetLoader>
 						if (null == res)
 						{
 							LogSystem<FrameworkLog>.Error("load fail: " + path);
+							onLoad(null);
 							return;
 						}
 
@@ -290,13 +292,14 @@ public class AssetLoader : Singleton<AssetLoader>
 		var info = GetResInfo(name.ToLower() + ".data", BasePlatform.instance.PlatformString);
 		if (info == null)
 		{
-			// A missing "scene/" bundle is not logged, but the callback still receives null and
-			// "".
+			// A missing "scene/" bundle is not logged, but the callback, when there is one, still
+			// receives null and "".
 			if (!name.StartsWith("scene/"))
 			{
 				LogSystem<FrameworkLog>.Error("Asset name not found in local AssetList. Rebuid AssetList!!! path:" + name);
 			}
-			onLoad(null, "");
+			if (onLoad != null)
+				onLoad(null, "");
 			return;
 		}
 		info.BeginLoadAssetBundle(onLoad, unload);
@@ -308,6 +311,7 @@ public class AssetLoader : Singleton<AssetLoader>
 		if (info == null)
 		{
 			LogSystem<FrameworkLog>.Error("Asset name not found in local AssetList. Rebuid AssetList!!! path:" + name);
+			onLoad(null, "");
 			return;
 		}
 		info.BeginLoadBytes(onLoad);

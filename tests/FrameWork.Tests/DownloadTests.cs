@@ -35,6 +35,12 @@ public class DownloadTests
 			{
 				Downloads.DownloadBytes(server.Url + "/missing.bin", (ok, bytes) => results.Add(ok + ":" + (bytes == null)));
 				Assert.True(Scene.RunUntil(() => results.Count == 2));
+				// A callback that throws still finishes its download, so the url can be fetched again.
+				bool thrown = false;
+				Downloads.DownloadBytes(server.Url + "/file.bin?throw", (ok, bytes) => { thrown = true; throw new InvalidOperationException("callback"); });
+				Assert.True(Scene.RunUntil(() => thrown));
+				Downloads.DownloadBytes(server.Url + "/file.bin?throw", (ok, bytes) => thrown = false);
+				Assert.True(Scene.RunUntil(() => !thrown));
 			});
 		}
 		Downloads.DownloadBytes(url, (ok, bytes) => results.Add(ok + ":" + Encoding.UTF8.GetString(bytes)));

@@ -19,6 +19,7 @@ public class ResourceTests
 			{
 				{ "ui/icon.data", "UnityFS\nassets/game/bundle/ui/icon.png" },
 				{ "prefabs/box.data", "UnityFS\nassets/game/bundle/prefabs/box.prefab" },
+				{ "ui/empty.data", "UnityFS\nassets/game/bundle/ui/other.png" },
 			});
 	}
 
@@ -61,6 +62,16 @@ public class ResourceTests
 		});
 		Assert.Null(missing);
 		Assert.Equal(3, errors.Count);
+		bool noTexture = false;
+		Loader.LoadTexture("ui/empty", t => noTexture = t == null);
+		Assert.True(Scene.RunUntil(() => noTexture));
+
+		// Without the common and shader bundles the local version is still read, and both are
+		// reported.
+		string bare = TestAssets.Write(Path.Combine(Scene.Root, "bare" + Guid.NewGuid().ToString("N")), "common", new Dictionary<string, string> { { "Texts/hello.txt", "hello" } });
+		TestAssets.Write(bare, BasePlatform.instance.PlatformString, new Dictionary<string, string>());
+		Assert.Equal(2, Scene.ErrorsDuring(() => TestAssets.Use(bare)).Count);
+		Assert.Equal("hello", Loader.LoadString("Texts/hello"));
 	}
 
 	[Fact]
