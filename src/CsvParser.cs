@@ -12,7 +12,7 @@ public class CsvParser
 	public bool init(string pBuffer,char sep = '\t')
 	{
 		mBuffer = pBuffer;
-		mLineSep = sep;
+		mFieldSep = sep;
 		if(! _getLine())
 		{
 			return false;
@@ -35,7 +35,7 @@ public class CsvParser
 	public void Load(string pBuffer, char sep = '\t')
 	{
 		mBuffer = pBuffer;
-		mLineSep = sep;
+		mFieldSep = sep;
 	}
 	
 	public bool parseLine()
@@ -138,7 +138,7 @@ public class CsvParser
     }
 
     private int mCurOffset;
-    private char mLineSep;
+    private char mFieldSep;
     private string mLine;
     void _parseLine()
 	{
@@ -147,39 +147,39 @@ public class CsvParser
             return;
         }
 
-        int num = 0;
-        bool flag = false;
+        int pos = 0;
+        bool inQuotes = false;
         char c;
-        int num2 = mLine.Length;
+        int length = mLine.Length;
         System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
         mRecords.Clear();
-        while (num < num2 && mLine[num] != 0)
+        while (pos < length && mLine[pos] != 0)
         {
-            c = mLine[num];
+            c = mLine[pos];
             // A quote opens a quoted field only as the field's first character, and quotes
             // elsewhere are kept as text. Example: a<TAB>"b""c"<TAB>d gives a, b"c, d.
-            if (!flag && stringBuilder.Length == 0 && c == '"')
+            if (!inQuotes && stringBuilder.Length == 0 && c == '"')
             {
-                flag = true;
+                inQuotes = true;
             }
             else
             {
-                if (flag && c == '"')
+                if (inQuotes && c == '"')
                 {
                     // 双引号转义
-                    if (num + 1 < num2 && mLine[num + 1] == '"')
+                    if (pos + 1 < length && mLine[pos + 1] == '"')
                     {
                         stringBuilder.Append(c);
-                        num++;
+                        pos++;
                     }
                     else
                     {
-                        flag = false;
+                        inQuotes = false;
                     }
                 }
                 else
                 {
-                    if (!flag && c == mLineSep)
+                    if (!inQuotes && c == mFieldSep)
                     {
                         mRecords.Add(stringBuilder.ToString());
                         stringBuilder = new System.Text.StringBuilder();
@@ -187,7 +187,7 @@ public class CsvParser
                     else
                     {
                         // 读完1行就直接返回
-                        if (!flag && (c == '\r' || c == '\n'))
+                        if (!inQuotes && (c == '\r' || c == '\n'))
                         {
                             mRecords.Add(stringBuilder.ToString());
                             return;
@@ -198,7 +198,7 @@ public class CsvParser
                 }
             }
 
-            ++num;
+            ++pos;
         }
         // The last field is always added, so n separators give n+1 fields, and the last may be
         // empty.
