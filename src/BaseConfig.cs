@@ -214,7 +214,7 @@ public class BaseConfig <T> : Singleton<T >
 		}
 		else if (typeof(V) == typeof(string))
 		{
-			defaultVal = (V)Convert.ChangeType(attribute.Value, typeof(string));
+			defaultVal = (V)(object)attribute.Value;
 		}
 		
 		return defaultVal;

@@ -97,10 +97,9 @@ public class ObjectComponent
     public static int getComponentType(Type type)
     {
         object[] customAttributes = type.GetCustomAttributes(false);
-        object[] array = customAttributes;
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < customAttributes.Length; i++)
         {
-            object attribute = array[i];
+            object attribute = customAttributes[i];
             // Exact type match, so a subclass of ComponentTypeAttribute is not recognised.
             if (attribute.GetType() == typeof(ComponentTypeAttribute))
             {

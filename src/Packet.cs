@@ -217,7 +217,7 @@ public class Packet : ProtoBuffer
     // param (count | param1 | param2 | param3 ... )
     public void Load(NetInStream ins)
     {
-        int count = (int)ins.ReadCount();
+        int count = ins.ReadCount();
         for (int i = 0; i < count; ++i)
         {
             // Each field is measured by offsets around SkipBuffer. For example, a field from

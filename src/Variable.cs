@@ -116,7 +116,7 @@ public class VariablePropertyVariable : ScriptVariable
 	{
 		// Unlike getValue, this has no null checks, so a missing variable or unknown field throws
 		// here.
-		return (variable.getType()).getPropertyType(field).PropertyType;
+		return variable.getType().getPropertyType(field).PropertyType;
 	}
 }
 
