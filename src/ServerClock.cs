@@ -20,11 +20,10 @@ public class ServerClock
         // The most recently constructed clock replaces any earlier one as Instance.
         instance = this;
 
-        // dotnet .net timestamp 1970, csharp uses 0001
+        // Milliseconds since 1970; DateTime ticks count from the year 1.
         DateTime d = DateTime.Now;
         d = d.ToUniversalTime();
-        // 1970 is 621355968000000000 L
-        SetServerTime((d.Ticks - 621355968000000000L) / TimeSpan.TicksPerMillisecond);
+        SetServerTime((d.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond);
     }
 
     public void SetServerTime(long _time)

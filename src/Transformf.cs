@@ -65,10 +65,9 @@ public class Transformf
 		get
 		{
 			float angleY = _transform != null ? _transform.eulerAngles.y : _angle.y;
-			// Maps the vertical-axis angle in degrees to radians measured from the +Z side:
-			// 1.5707964 is pi/2. For example, y = 0 gives pi/2 and y = 90 gives 0, before
-			// normalising.
-			return MathUtils.NormaliseDirection(1.5707964f - angleY * 3.1415927f / 180f);
+			// Maps the vertical-axis angle in degrees to radians measured from the +Z side. For
+			// example, y = 0 gives pi/2 and y = 90 gives 0, before normalising.
+			return MathUtils.NormaliseDirection(Mathf.PI / 2 - angleY * Mathf.PI / 180f);
 		}
 	}
 
@@ -102,7 +101,7 @@ public class Transformf
 	/// </summary>
 	public static float GetDirection(Vector3 eulerAngles)
 	{
-		return MathUtils.NormaliseDirection(1.5707964f - eulerAngles.y * 3.1415927f / 180f);
+		return MathUtils.NormaliseDirection(Mathf.PI / 2 - eulerAngles.y * Mathf.PI / 180f);
 
 	}
 }

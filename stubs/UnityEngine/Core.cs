@@ -144,6 +144,8 @@ namespace UnityEngine
 
     public static class Mathf
     {
+        public const float PI = (float)Math.PI;
+
         public static int Min(int a, int b)
         {
             return Math.Min(a, b);
