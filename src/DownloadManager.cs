@@ -250,13 +250,13 @@ public class DownloadManager : Singleton<DownloadManager>
         // A removed entry means the download was stopped or cleared, so no callbacks run.
         if (!_DownloadingList.ContainsKey(fullUrl))
             yield break;
-        bool sucess = false;
+        bool success = false;
         byte[] bytes = null;
         if (www.isDone)
         {
             if (www.error == null)
             {
-                sucess = true;
+                success = true;
                 // An empty response still counts as success but is neither cached nor passed on.
                 if (www.bytes.Length != 0)
                 {
@@ -280,13 +280,13 @@ public class DownloadManager : Singleton<DownloadManager>
             }
             else
             {
-                sucess = false;
+                success = false;
                 LogSystem<FrameworkLog>.Error("StartDownloadBytes ERROR:" + www.error + "  url:" + www.url);
             }
 
             if (_DownloadingList.ContainsKey(fullUrl))
             {
-                _DownloadingList[fullUrl].OnBytesDownload(sucess, bytes);
+                _DownloadingList[fullUrl].OnBytesDownload(success, bytes);
                 _DownloadingList.Remove(fullUrl);
             }
         }
@@ -312,13 +312,13 @@ public class DownloadManager : Singleton<DownloadManager>
             if (!_DownloadingList.ContainsKey(fullUrl))
                 yield break;
 
-            bool sucess = false;
+            bool success = false;
 
             if (www.isDone)
             {
                 if (www.error == null)
                 {
-                    sucess = true;
+                    success = true;
                     if (www.bytes.Length != 0)
                     {
                         if (!File.Exists(path))
@@ -341,7 +341,7 @@ public class DownloadManager : Singleton<DownloadManager>
                     LogSystem<FrameworkLog>.Error("StartDownloadBytes ERROR:" + www.error + "  url:" + www.url);
                 }
                 // Failure, or no file written, is reported to callers as an empty path.
-                if (!sucess || !File.Exists(path))
+                if (!success || !File.Exists(path))
                     path = "";
             }
         }
@@ -696,7 +696,7 @@ public class DownloadManager : Singleton<DownloadManager>
                 }
             }
         }
-        public void OnBytesDownload(bool sucess, byte[] bytes)
+        public void OnBytesDownload(bool success, byte[] bytes)
         {
             // As for images, exceptions thrown by a callback are logged so the other callers still
             // run and the download is still finished.
@@ -704,7 +704,7 @@ public class DownloadManager : Singleton<DownloadManager>
             {
                 try
                 {
-                    downloadByteCallback(sucess, bytes);
+                    downloadByteCallback(success, bytes);
                 }
                 catch (Exception e)
                 {
@@ -774,11 +774,11 @@ public class DownloadManager : Singleton<DownloadManager>
                 p.OnImageDownload(tex);
             }
         }
-        public void OnBytesDownload(bool sucess, byte[] bytes)
+        public void OnBytesDownload(bool success, byte[] bytes)
         {
             foreach (var p in downloadingList)
             {
-                p.OnBytesDownload(sucess, bytes);
+                p.OnBytesDownload(success, bytes);
             }
         }
         public void OnDownloadLocal(string path)

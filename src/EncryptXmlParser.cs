@@ -4,19 +4,19 @@ using System.IO;
 using System.Security.Cryptography;
 public class EncryptXmlParser
 {
-    public void saverEncrypt(string pth,string t)
+    public void saverEncrypt(string path,string text)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(pth));
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
         // Stored as UTF-8 Base64 text, so the file can be read back as a string and passed to
         // Decrypt.
-        string data = Encrypt(t);
-        using (FileStream fileStream = File.Create(pth))
+        string data = Encrypt(text);
+        using (FileStream fileStream = File.Create(path))
         {
-            byte[] buffur = Encoding.UTF8.GetBytes(data);
-            fileStream.Write(buffur, 0, buffur.Length);
+            byte[] buffer = Encoding.UTF8.GetBytes(data);
+            fileStream.Write(buffer, 0, buffer.Length);
         }       
     }
-    public string Encrypt(string toE)
+    public string Encrypt(string plainText)
     {
         // The key must be exactly 32 bytes for a 256-bit key, and it must match the one in
         // Decrypt.
@@ -29,7 +29,7 @@ public class EncryptXmlParser
         // The IV is not stored with the text, so both sides use the same one.
         rDel.IV = new byte[16];
         ICryptoTransform cTransform = rDel.CreateEncryptor();
-        byte[] toEncryptArray = Encoding.UTF8.GetBytes(toE);
+        byte[] toEncryptArray = Encoding.UTF8.GetBytes(plainText);
         // PKCS7 pads to the next 16-byte block. For example, 20 bytes of text gives 32 bytes of
         // ciphertext and 44 Base64 chars. 16 bytes also gives 32, because a full pad block is
         // added.
@@ -37,7 +37,7 @@ public class EncryptXmlParser
         return Convert.ToBase64String(resultArray, 0, resultArray.Length);
     }
 
-    public string Decrypt(string toD)
+    public string Decrypt(string cipherText)
     {
         // Key, IV, mode and padding must stay identical to Encrypt.
         byte[] keyArray = Encoding.UTF8.GetBytes("REPLACE_WITH_32_BYTE_SECRET_KEY!");//256/8=32 bit  
@@ -48,8 +48,8 @@ public class EncryptXmlParser
         rDel.Padding = PaddingMode.PKCS7;
         rDel.IV = new byte[16];
         ICryptoTransform cTransform = rDel.CreateDecryptor();
-        byte[] toEncryptArray = Convert.FromBase64String(toD);
-        byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+        byte[] toDecryptArray = Convert.FromBase64String(cipherText);
+        byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
         return Encoding.UTF8.GetString(resultArray);
     }
 

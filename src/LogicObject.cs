@@ -103,11 +103,11 @@ public class LogicObject : MessageDispatcher
 	{
 		int index = ObjectComponent.getComponentType(typeof(T));
 		// An unattributed type (-1) has no slot in the table.
-		int index2 = index != -1 ? _allComponentIndexs[index] : -1;
-		if (index != -1 && index2 != -1) 
+		int listIndex = index != -1 ? _allComponentIndexs[index] : -1;
+		if (index != -1 && listIndex != -1) 
 		{
-			if(index2 < _allComponents.Count)
-				return _allComponents[index2]  as T;
+			if(listIndex < _allComponents.Count)
+				return _allComponents[listIndex]  as T;
 			return null;
 		}
 		return null;
@@ -115,11 +115,11 @@ public class LogicObject : MessageDispatcher
 	
 	public ObjectComponent GetComponent(int componentType)
 	{
-		int index2 = componentType != -1 ? _allComponentIndexs[componentType] : -1;
-		if (componentType != -1 && index2 != -1) 
+		int listIndex = componentType != -1 ? _allComponentIndexs[componentType] : -1;
+		if (componentType != -1 && listIndex != -1) 
 		{
-			if(index2 < _allComponents.Count)
-				return _allComponents[index2];
+			if(listIndex < _allComponents.Count)
+				return _allComponents[listIndex];
 			return null;
 		}
 		return null;
@@ -173,11 +173,11 @@ public class LogicObject : MessageDispatcher
 	
 	public T GetGfxComponent<T>() where T : class, IComponentGfx{
 		int index = ObjectComponent.getComponentType(typeof(T));
-		int index2 = index != -1 ? _allGfxComponentIndexs[index] : -1;
-		if (index != -1 && index2 != -1) 
+		int listIndex = index != -1 ? _allGfxComponentIndexs[index] : -1;
+		if (index != -1 && listIndex != -1) 
 		{
-			if(index2 < _allGfxComponents.Count)
-				return _allGfxComponents[index2]  as T;
+			if(listIndex < _allGfxComponents.Count)
+				return _allGfxComponents[listIndex]  as T;
 			return default(T);
 		}
 		return default(T);

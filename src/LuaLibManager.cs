@@ -1046,8 +1046,8 @@ public class DictionaryIterator : ScriptAction
 			return;
 		}
 
-		var myListValue = (IDictionary)dicVariable.getValue();
-		foreach (DictionaryEntry it in myListValue)
+		var dictionaryValue = (IDictionary)dicVariable.getValue();
+		foreach (DictionaryEntry it in dictionaryValue)
 		{
 			// Key and value are written before each pass, so every action in func sees the current
 			// entry.
@@ -1088,9 +1088,9 @@ public class ArrayIterator : ScriptAction
 			return;
 		}
 
-		var myListValue = arrayVariable.getValue() as IEnumerable;
+		var arrayValue = arrayVariable.getValue() as IEnumerable;
 
-		foreach (var item in myListValue)
+		foreach (var item in arrayValue)
 		{
 			variable.setValue(item);
 			foreach (var f in func)

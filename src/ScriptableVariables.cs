@@ -95,8 +95,8 @@ public class ScriptEventDispatch : ScriptAction
 
 	protected override void RunImp()
 	{
-		ScriptEventHandle[] hanldes = obj.GetComponentsInChildren<ScriptEventHandle>(includeInactive);
-		foreach(ScriptEventHandle handle in hanldes)
+		ScriptEventHandle[] handles = obj.GetComponentsInChildren<ScriptEventHandle>(includeInactive);
+		foreach(ScriptEventHandle handle in handles)
 		{
 			if(handle.eventName == eventName)
 			{

@@ -15,17 +15,17 @@ public static class TimeUtils
     public static int ONEMINUTEMILSEC = 60 * 1000;
     public static int ONEDAYMILSEC = 86400 * 1000;
 
-    public static DateTime GetDateTime(long millisceonds)
+    public static DateTime GetDateTime(long milliseconds)
     {
-        return daStartTime.AddMilliseconds(millisceonds).ToLocalTime();
+        return daStartTime.AddMilliseconds(milliseconds).ToLocalTime();
     }
 
     /// <summary>
     /// A long argument picks the milliseconds overload, so pass seconds as an int.
     /// </summary>
-    public static DateTime GetDateTime(int sceonds)
+    public static DateTime GetDateTime(int seconds)
     {
-        return daStartTime.AddSeconds(sceonds).ToLocalTime();
+        return daStartTime.AddSeconds(seconds).ToLocalTime();
     }
 
     /// <summary>
