@@ -34,16 +34,16 @@ public class AreaFilter_Ray:AreaFilter
 	
 	public bool filter(Vector3 objPos)
 	{
-		float TmpSquare;
-		TmpSquare=(DestinationPos.x-OriginalPos.x)*(objPos.x-OriginalPos.x)
+		float DotProduct;
+		DotProduct=(DestinationPos.x-OriginalPos.x)*(objPos.x-OriginalPos.x)
 			+(DestinationPos.z-OriginalPos.z)*(objPos.z-OriginalPos.z);
 			
 		// A negative dot product means the target is behind the start point, so only targets ahead
 		// of it are tested.
-		if(TmpSquare >= 0)
+		if(DotProduct >= 0)
 		{
 			float LengthSquare=MathUtils.HorizenLengthSquare(DestinationPos-OriginalPos);
-			float t =TmpSquare/LengthSquare;//投影比
+			float t =DotProduct/LengthSquare;//投影比
 
 			// t is how far along the segment the projection falls, from 0 at the start to 1 at the
 			// end; beyond the end is rejected.

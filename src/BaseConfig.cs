@@ -146,12 +146,12 @@ public class BaseConfig <T> : Singleton<T >
 	protected bool GetChildNodeValue(XmlNode node,string childName,out string  res,string defValue = "")
 	{
 		// childName is an XPath expression relative to node; only the first match is used.
-		XmlNode tegNode = node.SelectSingleNode (childName);
-		if (tegNode == null) {
+		XmlNode childNode = node.SelectSingleNode (childName);
+		if (childNode == null) {
 			res = defValue;
 			return false;
 		}
-		res = tegNode.InnerText;
+		res = childNode.InnerText;
 		return true;
 	}
 

@@ -62,8 +62,8 @@ public class BaseCsvConfig<T> : IBaseCsvConfig where T : Table, new()
 			// Exceptions thrown inside this callback are not caught by the surrounding try, so
 			// action(false) covers only failures while starting the load; a text that does not
 			// parse reports false as well.
-			Singleton<AssetLoader>.instance.LoadString(fileName,delegate(string arg1, string arg2) {
-				LoadCsv(arg1);
+			Singleton<AssetLoader>.instance.LoadString(fileName,delegate(string text, string tag) {
+				LoadCsv(text);
 				MethodInfo method = typeof(T).GetMethod("SetLoaded",BindingFlags.IgnoreCase | BindingFlags.Static | BindingFlags.Public);
 				if (method != null && _loaded) {
 					method.Invoke(null,null);

@@ -410,15 +410,15 @@ public class DownloadManager : Singleton<DownloadManager>
                     }
                 }
                 // Size is a placeholder; LoadImageIntoTexture resizes to the image.
-                Texture2D _resultTexture = new Texture2D(2, 2, TextureFormat.ARGB32, false, false);
-                www.LoadImageIntoTexture(_resultTexture);
+                Texture2D resultTexture = new Texture2D(2, 2, TextureFormat.ARGB32, false, false);
+                www.LoadImageIntoTexture(resultTexture);
 
                 // Keyed by the escaped URL, matching the lookup in DownloadImage.
-                _TextureCache[fullUrl] = _resultTexture;
+                _TextureCache[fullUrl] = resultTexture;
                 
                 if (_DownloadingList.ContainsKey(fullUrl))
                 {
-                    _DownloadingList[fullUrl].OnImageDownload(_resultTexture);
+                    _DownloadingList[fullUrl].OnImageDownload(resultTexture);
                     _DownloadingList.Remove(fullUrl);
                 }
             }
@@ -509,36 +509,36 @@ public class DownloadManager : Singleton<DownloadManager>
             return ;
         }
         string uri = System.Uri.EscapeUriString(keywords);
-        List<string> _ClearingList = new List<string>();
+        List<string> clearingList = new List<string>();
         // Keys are collected first because StopDownload changes the dictionaries being enumerated.
         foreach (string key in _WaitDownloadList.Keys)
         {
             if (key.IndexOf(uri) == -1)
             {
-                _ClearingList.Add(key);
+                clearingList.Add(key);
             }
         }
         foreach (string key in _DownloadingList.Keys)
         {
             if (key.IndexOf(uri) == -1)
             {
-                _ClearingList.Add(key);
+                clearingList.Add(key);
             }
         }
-        foreach (string key in _ClearingList)
+        foreach (string key in clearingList)
         {
             StopDownload(key);
         }
-        _ClearingList.Clear();
+        clearingList.Clear();
         foreach (string key in _TextureCache.Keys)
         {
             if (key.IndexOf(uri) == -1)
             {
-                _ClearingList.Add(key);
+                clearingList.Add(key);
             }
         }
 
-        foreach (string key in _ClearingList)
+        foreach (string key in clearingList)
         {
             UnityEngine.GameObject.Destroy(_TextureCache[key]);
             _TextureCache.Remove(key);
@@ -551,35 +551,35 @@ public class DownloadManager : Singleton<DownloadManager>
             return;
         }
         string uri = System.Uri.EscapeUriString(keywords);
-        List<string> _ClearingList = new List<string>();
+        List<string> clearingList = new List<string>();
         foreach (string key in _WaitDownloadList.Keys)
         {
             if (key.IndexOf(uri) != -1)
             {
-                _ClearingList.Add(key);
+                clearingList.Add(key);
             }
         }
         foreach (string key in _DownloadingList.Keys)
         {
             if (key.IndexOf(uri) != -1)
             {
-                _ClearingList.Add(key);
+                clearingList.Add(key);
             }
         }
-        foreach (string key in _ClearingList)
+        foreach (string key in clearingList)
         {
             StopDownload(key);
         }
-        _ClearingList.Clear();
+        clearingList.Clear();
         foreach (string key in _TextureCache.Keys)
         {
             if (key.IndexOf(uri) != -1)
             {
-                _ClearingList.Add(key);
+                clearingList.Add(key);
             }
         }
 
-        foreach (string key in _ClearingList)
+        foreach (string key in clearingList)
         {
             UnityEngine.GameObject.Destroy(_TextureCache[key]);
             _TextureCache.Remove(key);

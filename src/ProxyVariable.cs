@@ -46,10 +46,10 @@ public class ProxyVariable : ScriptVariable
     /// </summary>
     public ProxyFunction getFunctionByIndex(int index)
     {
-        foreach (var funcs in functions)
+        foreach (var func in functions)
         {
-            if (funcs.methodId == index)
-                return funcs;
+            if (func.methodId == index)
+                return func;
         }
         return null;
     }

@@ -41,9 +41,9 @@ public class ServletVariable : ScriptVariable
     /// </summary>
     private void ProcessMethod(NetInStream ins, NetOutStream os, int method_id, byte service_type)
     {
-        foreach (var funcs in functions)
+        foreach (var func in functions)
         {
-            if (funcs.methodId == method_id)
+            if (func.methodId == method_id)
             {
                 // 读取数据
                 int len = ins.ReadCount();
@@ -55,7 +55,7 @@ public class ServletVariable : ScriptVariable
                     var index = Serializer.ParseFieldIndex(index_type);
                     var type = Serializer.ParseDataType(index_type);
 
-                    var funParam = funcs.getParamByIndex(index);
+                    var funParam = func.getParamByIndex(index);
                     if (funParam != null)
                     {
                         object buff = null;
@@ -71,7 +71,7 @@ public class ServletVariable : ScriptVariable
                     }
                 }
                 // All params are loaded before the function runs, so it sees every argument.
-                funcs.Run();
+                func.Run();
 
                 break;
             }
